@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using CommonInterface;
+using static WallDesigner.CommonInterface;
 using System.Web.Script.Serialization;
 
 namespace WallDesigner

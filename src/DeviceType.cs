@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using System.IO.MemoryMappedFiles;
-using CommonInterface;
+using static WallDesigner.CommonInterface;
 using System.Web.Script.Serialization;
 using System.Xml.Serialization;
 

@@ -39,7 +39,7 @@ namespace WallDesigner
 
 		public override string GetSystemInfo()
 		{
-			SYSTEMINFO sysInfo = new SYSTEMINFO();
+			FX4Interface.SYSTEMINFO sysInfo = new FX4Interface.SYSTEMINFO();
 			// Size is set to the marshalled size before the call so the native side knows which
 			// struct layout it has been given.
 			sysInfo.Size = (uint)Marshal.SizeOf(sysInfo);

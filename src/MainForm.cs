@@ -726,7 +726,7 @@ namespace WallDesigner
 					// upgrade do not open a second prompt.
 					scriptInterface.FlashUpgrading = true;
 
-					DeviceObject deviceObject = scriptInterface.GetDeviceObject(serialNumber, DeviceType.fx4);
+					BaseDevice deviceObject = scriptInterface.GetDeviceObject(serialNumber, DeviceType.fx4);
 
 					using (FX4UpgradeFlashForm fx4UpgradeFlash = new FX4UpgradeFlashForm(serialNumber, null, deviceObject, UpgradeType.Firmware, null))
 					{

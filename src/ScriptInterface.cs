@@ -90,7 +90,7 @@ namespace WallDesigner
                 // The two device libraries are loaded only when this call succeeds and the major
                 // version meets the minimum. If the call throws, loaded stays false and no message
                 // is shown.
-                uint res = USBXpressInterface.SI_GetDLLVersion(out verMaj, out verMin);
+                int res = USBXpressInterface.SI_GetDLLVersion(out verMaj, out verMin);
                 if ((res == 0) && (verMaj >= 0x00030009))
                 {
                     loaded = true;
@@ -429,9 +429,9 @@ namespace WallDesigner
                 // when an invalid serial number is specified
                 switch (type)
                 {
-                    case DeviceType.x4: dev = new X4Device(0); break;
-                    case DeviceType.dL8: dev = new DL8Device(0); break;
-                    case DeviceType.fx4: dev = new FX4Device(0); break;
+                    case DeviceType.x4: dev = new X4Device(IntPtr.Zero); break;
+                    case DeviceType.dL8: dev = new DL8Device(IntPtr.Zero); break;
+                    case DeviceType.fx4: dev = new FX4Device(IntPtr.Zero); break;
                 }
 
                 // Make sure we return the same object next time (whether

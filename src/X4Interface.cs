@@ -264,7 +264,7 @@ namespace WallDesigner
             }
 
             // Any error returns null rather than a partly filled array.
-            return (error == CommonInterface.ERROR.ERROR_SUCCESS) ? value : null;
+            return (error == CommonInterface.ERROR.ERROR_NO_ERROR) ? value : null;
         }
     };
 }

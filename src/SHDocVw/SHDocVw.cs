@@ -54,4 +54,29 @@ namespace SHDocVw
         OLECMDEXECOPT_DONTPROMPTUSER = 2,
         OLECMDEXECOPT_SHOWHELP = 3
     }
+    [Guid("EAB22AC1-30C1-11CF-A7EB-0000C05BAE0B")]
+    [ComImport()]
+    [TypeIdentifier]
+    public interface IWebBrowser
+    {
+    }
+
+    /// <summary>
+    /// The browser control's ActiveX object, reached through its IWebBrowser2 interface.
+    /// </summary>
+    [Guid("D30C1661-CDAF-11D0-8A3E-00C04FC9E26E")]
+    [ComImport()]
+    [TypeIdentifier]
+    public interface WebBrowser : IWebBrowser2
+    {
+    }
+
+    /// <summary>
+    /// Values must match the SHDocVw enum named in TypeIdentifier.
+    /// </summary>
+    [TypeIdentifier("eab22ac0-30c1-11cf-a7eb-0000c05bae0b", "SHDocVw.OLECMDID")]
+    public enum OLECMDID
+    {
+        OLECMDID_PRINTPREVIEW = 7
+    }
 }

@@ -36,4 +36,59 @@ namespace UPNPLib
     void SearchComplete([In] int lFindData);
   }
 
+  /// <summary>
+  /// The system's device finder. Only the asynchronous find is declared; the vtable gap stands for
+  /// FindByType, which comes first in the COM interface.
+  /// </summary>
+  [ComImport, Guid("ADDA3D55-6F72-4319-BFF9-18600A539B10"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+  [TypeIdentifier]
+  public interface IUPnPDeviceFinder
+  {
+    void _VtblGap1_1();
+
+    [MethodImpl(MethodImplOptions.InternalCall), DispId(1610744812)]
+    int CreateAsyncFind([In, MarshalAs(UnmanagedType.BStr)] string bstrTypeURI, [In] int dwFlags, [In, MarshalAs(UnmanagedType.IUnknown)] object punkDeviceFinderCallback);
+
+    [MethodImpl(MethodImplOptions.InternalCall), DispId(1610744813)]
+    void StartAsyncFind([In] int lFindData);
+
+    [MethodImpl(MethodImplOptions.InternalCall), DispId(1610744814)]
+    void CancelAsyncFind([In] int lFindData);
+  }
+
+  /// <summary>
+  /// new UPnPDeviceFinder() creates the system's COM class; without COM it throws.
+  /// </summary>
+  [ComImport, Guid("ADDA3D55-6F72-4319-BFF9-18600A539B10"), CoClass(typeof(UPnPDeviceFinderClass))]
+  public interface UPnPDeviceFinder : IUPnPDeviceFinder
+  {
+  }
+
+  [ComImport, Guid("E2085F28-FEB7-404A-B8E7-E659BDEAAA02"), ClassInterface(ClassInterfaceType.None)]
+  public class UPnPDeviceFinderClass
+  {
+  }
+
+  /// <summary>
+  /// A device the finder reports. The gaps stand for the properties before UniqueDeviceName and
+  /// between it and ModelName.
+  /// </summary>
+  [ComImport, Guid("3D44D0D1-98C9-4889-ACD1-F9D674BF2221"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+  [TypeIdentifier]
+  public interface UPnPDevice
+  {
+    void _VtblGap1_5();
+
+    [DispId(1610747814)]
+    string UniqueDeviceName { [MethodImpl(MethodImplOptions.InternalCall), DispId(1610747814)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+
+    void _VtblGap2_5();
+
+    [DispId(1610747820)]
+    string ModelName { [MethodImpl(MethodImplOptions.InternalCall), DispId(1610747820)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+
+    [DispId(1610747821)]
+    string ModelNumber { [MethodImpl(MethodImplOptions.InternalCall), DispId(1610747821)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+  }
+
 }

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WallDesigner.Tests
+{
+    /// <summary>
+    /// Runs a test's forms on a UI thread of its own and answers the dialogs they open, as a user
+    /// would: each message box by the button reply names, each other new form by onForm.
+    /// </summary>
+    public sealed class Dialogs
+    {
+        public readonly List<string> Messages = new List<string>();
+        readonly HashSet<Form> seen = new HashSet<Form>();
+        readonly Func<string, string> reply;
+        readonly Action<Form> onForm;
+
+        Dialogs(Func<string, string> reply, Action<Form> onForm)
+        {
+            this.reply = reply;
+            this.onForm = onForm;
+        }
+
+        /// <summary>
+        /// Runs body on a new UI thread while dialogs are answered; fails after a minute rather
+        /// than hang the run.
+        /// </summary>
+        public static Dialogs Run(Action<Dialogs> body, Func<string, string> reply = null, Action<Form> onForm = null)
+        {
+            Dialogs dialogs = new Dialogs(reply ?? (text => "OK"), onForm ?? (form => { }));
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) => dialogs.Answer();
+                timer.Start();
+                try { body(dialogs); }
+                catch (Exception ex) { error = ex; }
+                finally { timer.Dispose(); }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the forms did not finish within a minute");
+            if (error != null)
+            {
+                throw new Exception("on the UI thread: " + error.Message, error);
+            }
+            return dialogs;
+        }
+
+        void Answer()
+        {
+            List<Form> forms = Application.OpenForms.Cast<Form>().Where(f => f.Visible && !seen.Contains(f)).ToList();
+            Form box = forms.FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+            if (box != null)
+            {
+                // A form that opened the box waits for the answer before it is handed on.
+                seen.Add(box);
+                Messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                string answer = reply(Messages[Messages.Count - 1]);
+                box.Controls.OfType<Button>().First(b => b.Text == answer).PerformClick();
+                return;
+            }
+            foreach (Form form in forms)
+            {
+                seen.Add(form);
+                onForm(form);
+            }
+        }
+    }
+}
