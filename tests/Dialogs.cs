@@ -54,6 +54,22 @@ namespace WallDesigner.Tests
             return dialogs;
         }
 
+        /// <summary>
+        /// Starts the program's main window as Program.Main does and, once it has loaded, runs
+        /// body on it as the page would, then closes it.
+        /// </summary>
+        public static Dialogs RunMainForm(Action<MainForm> body, Func<string, string> reply = null, params string[] args)
+        {
+            return Run(d => Application.Run(new MainForm(args)), reply, form =>
+            {
+                if (form is MainForm)
+                {
+                    try { body((MainForm)form); }
+                    finally { form.Close(); }
+                }
+            });
+        }
+
         void Answer()
         {
             List<Form> forms = Application.OpenForms.Cast<Form>().Where(f => f.Visible && !seen.Contains(f)).ToList();
