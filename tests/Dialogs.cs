@@ -46,7 +46,7 @@ namespace WallDesigner.Tests
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the forms did not finish within a minute");
+            Assert.True(thread.Join(TimeSpan.FromSeconds(40)), "the forms did not finish within a minute");
             if (error != null)
             {
                 throw new Exception("on the UI thread: " + error.Message, error);
@@ -56,18 +56,54 @@ namespace WallDesigner.Tests
 
         /// <summary>
         /// Starts the program's main window as Program.Main does and, once it has loaded, runs
-        /// body on it as the page would, then closes it.
+        /// body on it as the page would, then closes it. Other forms go to onForm.
         /// </summary>
-        public static Dialogs RunMainForm(Action<MainForm> body, Func<string, string> reply = null, params string[] args)
+        public static Dialogs RunMainForm(Action<MainForm> body, Func<string, string> reply = null, Action<Form> onForm = null, params string[] args)
         {
-            return Run(d => Application.Run(new MainForm(args)), reply, form =>
+            Exception error = null;
+            Dialogs dialogs = Run(d =>
+            {
+                Application.Run(new MainForm(args));
+                if (error != null)
+                {
+                    throw error;
+                }
+            }, reply, form =>
             {
                 if (form is MainForm)
                 {
                     try { body((MainForm)form); }
+                    catch (Exception ex) { error = ex; }
                     finally { form.Close(); }
                 }
+                else if (onForm != null)
+                {
+                    onForm(form);
+                }
             });
+            return dialogs;
+        }
+
+        /// <summary>
+        /// Presses a form's button as a user would.
+        /// </summary>
+        public static void Press(Form form, string button)
+        {
+            form.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+        }
+
+        /// <summary>
+        /// Lets the UI thread run, dialogs included, until done holds or the seconds pass.
+        /// </summary>
+        public static bool WaitFor(Func<bool> done, int seconds = 10)
+        {
+            DateTime giveUp = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < giveUp)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return done();
         }
 
         void Answer()
@@ -80,13 +116,19 @@ namespace WallDesigner.Tests
                 seen.Add(box);
                 Messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                 string answer = reply(Messages[Messages.Count - 1]);
-                box.Controls.OfType<Button>().First(b => b.Text == answer).PerformClick();
+                box.BeginInvoke(new Action(() => Press(box, answer)));
                 return;
             }
             foreach (Form form in forms)
             {
+                // The main window is handed on once the dialogs it opened by itself are gone.
+                if (form is MainForm && Application.OpenForms.Count > 1)
+                {
+                    continue;
+                }
                 seen.Add(form);
-                onForm(form);
+                // Posted, so that the timer goes on answering the dialogs that this opens.
+                form.BeginInvoke(new Action(() => onForm(form)));
             }
         }
     }
