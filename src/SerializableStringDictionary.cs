@@ -29,6 +29,8 @@ namespace WallDesigner
             do
             {
                 reader.Read();
+                // Skips the whitespace that indents the items, which some readers report.
+                reader.MoveToContent();
 
                 // The end tag is matched by this type's name, so a subclass would expect its own
                 // name.

@@ -93,6 +93,21 @@ namespace WallDesigner.Tests
         }
 
         /// <summary>
+        /// Answers a file dialog as a user would: types the path and presses Open or Save, or
+        /// presses Cancel when path is null.
+        /// </summary>
+        public static void ChooseFile(Form dialog, string path)
+        {
+            if (path == null)
+            {
+                Press(dialog, "Cancel");
+                return;
+            }
+            dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            Press(dialog, dialog.Controls.OfType<Button>().Any(b => b.Text == "Save") ? "Save" : "Open");
+        }
+
+        /// <summary>
         /// Lets the UI thread run, dialogs included, until done holds or the seconds pass.
         /// </summary>
         public static bool WaitFor(Func<bool> done, int seconds = 10)
