@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -28,25 +29,46 @@ namespace WallDesigner.Tests
         }
 
         /// <summary>
-        /// Runs body on a new UI thread while dialogs are answered; fails after a minute rather
+        /// The one UI thread that runs every test's forms in turn: Mono's WinForms posts
+        /// asynchronous completions to the first thread that ran a message loop.
+        /// </summary>
+        static readonly BlockingCollection<Action> uiWork = StartUiThread();
+
+        static BlockingCollection<Action> StartUiThread()
+        {
+            BlockingCollection<Action> work = new BlockingCollection<Action>();
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action action in work.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return work;
+        }
+
+        /// <summary>
+        /// Runs body on the UI thread while dialogs are answered; fails after 40 seconds rather
         /// than hang the run.
         /// </summary>
         public static Dialogs Run(Action<Dialogs> body, Func<string, string> reply = null, Action<Form> onForm = null)
         {
             Dialogs dialogs = new Dialogs(reply ?? (text => "OK"), onForm ?? (form => { }));
             Exception error = null;
-            Thread thread = new Thread(() =>
+            ManualResetEvent done = new ManualResetEvent(false);
+            uiWork.Add(() =>
             {
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
                 timer.Tick += (s, e) => dialogs.Answer();
                 timer.Start();
                 try { body(dialogs); }
                 catch (Exception ex) { error = ex; }
-                finally { timer.Dispose(); }
+                finally { timer.Dispose(); done.Set(); }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromSeconds(40)), "the forms did not finish within a minute");
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(40)), "the forms did not finish within 40 seconds");
             if (error != null)
             {
                 throw new Exception("on the UI thread: " + error.Message, error);
