@@ -137,31 +137,9 @@ static void device_init(Device *d)
 
 /* Device management */
 
-uint32_t FX4DeviceGetCount(uint32_t *count)
-{
-    Device *list[MAX_DEVICES];
-    *count = attached(list, 1);
-    return ERROR_NO_ERROR;
-}
-
-uint32_t FX4DeviceGetSerialNumber(uint32_t index, char *serial, uint32_t length)
-{
-    Device *d = enumerated(index);
-    if (!d)
-        return ERROR_INVALID_DEVICE;
-    copy_text(serial, d->serial, length);
-    return ERROR_NO_ERROR;
-}
-
-uint32_t FX4DeviceOpen(uint32_t index, void **handle)
-{
-    Device *d = enumerated(index);
-    if (!d)
-        return ERROR_INVALID_DEVICE;
-    *handle = open_handle(d);
-    return ERROR_NO_ERROR;
-}
-
+uint32_t FX4DeviceGetCount(uint32_t *count) { return library_count(SDK_LIBRARY, count); }
+uint32_t FX4DeviceGetSerialNumber(uint32_t index, char *serial, uint32_t length) { return library_serial(SDK_LIBRARY, index, serial, length); }
+uint32_t FX4DeviceOpen(uint32_t index, void **handle) { return library_open(SDK_LIBRARY, index, handle); }
 uint32_t FX4DeviceClose(void *handle) { return close_handle(handle); }
 uint32_t FX4DeviceGetFriendlyName(void *handle, char *name, uint32_t length) { DEVICE(handle); copy_text(name, d->name, length); return 0; }
 uint32_t FX4DeviceSetFriendlyName(void *handle, const char *name) { DEVICE(handle); copy_text(d->name, name, sizeof d->name); return 0; }

@@ -43,33 +43,9 @@ static void device_init(Device *d)
 uint32_t X4Load(void **library) { *library = SDK_LIBRARY; return ERROR_NO_ERROR; }
 uint32_t X4Free(void *library) { return library == SDK_LIBRARY ? ERROR_NO_ERROR : ERROR_INVALID_HANDLE; }
 
-uint32_t X4DeviceGetCount(void *library, uint32_t *count)
-{
-    Device *list[MAX_DEVICES];
-    if (library != SDK_LIBRARY)
-        return ERROR_INVALID_HANDLE;
-    *count = attached(list, 1);
-    return ERROR_NO_ERROR;
-}
-
-uint32_t X4DeviceGetSerialNumber(void *library, uint32_t index, char *serial)
-{
-    Device *d = library == SDK_LIBRARY ? enumerated(index) : NULL;
-    if (!d)
-        return ERROR_INVALID_DEVICE;
-    strcpy(serial, d->serial);
-    return ERROR_NO_ERROR;
-}
-
-uint32_t X4DeviceOpen(void *library, uint32_t index, void **handle)
-{
-    Device *d = library == SDK_LIBRARY ? enumerated(index) : NULL;
-    if (!d)
-        return ERROR_INVALID_DEVICE;
-    *handle = open_handle(d);
-    return ERROR_NO_ERROR;
-}
-
+uint32_t X4DeviceGetCount(void *library, uint32_t *count) { return library_count(library, count); }
+uint32_t X4DeviceGetSerialNumber(void *library, uint32_t index, char *serial) { return library_serial(library, index, serial, SERIAL_LEN); }
+uint32_t X4DeviceOpen(void *library, uint32_t index, void **handle) { return library_open(library, index, handle); }
 uint32_t X4DeviceClose(void *handle) { return close_handle(handle); }
 
 uint32_t X4DeviceGetFriendlyName(void *handle, char *name) { DEVICE(handle); copy_text(name, d->name, 512); return 0; }

@@ -8,6 +8,8 @@
  * new device its power-on settings. A device keeps its settings in memory for the life of the
  * process, across being unplugged and plugged in again. */
 
+#define SDK_LIBRARY ((void *)(intptr_t)0x5344)
+
 #ifndef AVAILABLE
 #define AVAILABLE(d) 1
 #endif
@@ -116,6 +118,36 @@ static uint32_t close_handle(void *handle)
 }
 
 /* Copies a string into a caller's buffer of size bytes. */
+static void copy_text(char *to, const char *from, size_t size);
+
+/* The SDK's enumeration; the families whose calls take no library handle pass SDK_LIBRARY. */
+static uint32_t library_count(void *library, uint32_t *count)
+{
+    Device *list[MAX_DEVICES];
+    if (library != SDK_LIBRARY)
+        return ERROR_INVALID_HANDLE;
+    *count = attached(list, 1);
+    return ERROR_NO_ERROR;
+}
+
+static uint32_t library_serial(void *library, uint32_t index, char *serial, size_t size)
+{
+    Device *d = library == SDK_LIBRARY ? enumerated(index) : NULL;
+    if (!d)
+        return ERROR_INVALID_DEVICE;
+    copy_text(serial, d->serial, size);
+    return ERROR_NO_ERROR;
+}
+
+static uint32_t library_open(void *library, uint32_t index, void **handle)
+{
+    Device *d = library == SDK_LIBRARY ? enumerated(index) : NULL;
+    if (!d)
+        return ERROR_INVALID_DEVICE;
+    *handle = open_handle(d);
+    return ERROR_NO_ERROR;
+}
+
 static void copy_text(char *to, const char *from, size_t size)
 {
     if (size == 0)
@@ -129,4 +161,3 @@ static void copy_text(char *to, const char *from, size_t size)
 #define DEVICE(handle) Device *d = handle_device(handle); if (!d) return ERROR_INVALID_HANDLE
 #define CHECK_INPUT(i, count) if ((uint32_t)(i) >= (count)) return ERROR_INVALID_INPUT
 #define CHECK_OUTPUT(o, count) if ((uint32_t)(o) >= (count)) return ERROR_INVALID_OUTPUT
-#define SDK_LIBRARY ((void *)(intptr_t)0x5344)
