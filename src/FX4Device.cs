@@ -707,6 +707,7 @@ namespace WallDesigner
 		public override void SetNetworkSettings(string value)
 		{
 			NETWORK networkSettings = ScriptInterface.Instance.Serializer.Deserialize<NETWORK>(value);
+			networkSettings.Size = (uint)Marshal.SizeOf(networkSettings);
 
 			CheckResult(DeviceSetNetworkSettings(hDevice, ref networkSettings));
 		}
@@ -714,8 +715,7 @@ namespace WallDesigner
 		public override string GetNetworkSettings()
 		{
 			NETWORK networkSettings = new NETWORK();
-			// Size is set before the get call, as with the other sized structs. The setter passes
-			// the deserialized struct as it arrived, including whatever Size the JSON held.
+			// Size is set before the get call, as with the other sized structs and the setter.
 			networkSettings.Size = (uint)Marshal.SizeOf(networkSettings);
 			if(CheckResult(DeviceGetNetworkSettings(hDevice, ref networkSettings)))
 			{

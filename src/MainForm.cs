@@ -228,6 +228,7 @@ namespace WallDesigner
 			if (stream.Length > 1048576)
 			{
 				contents = String.Empty;
+				stream.Close();
 				return;
 			}
 

@@ -28,12 +28,14 @@ namespace WallDesigner
 			if (regFeatureVersionKey != null)
 			{
 				regFeatureVersionKey.SetValue(processFilename, (int)11000 /* 0x2AF8, IE 11 */, RegistryValueKind.DWord);
+				regFeatureVersionKey.Close();
 			}
 
 			regFeatureVersionKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_GPU_RENDERING");
 			if (regFeatureVersionKey != null)
 			{
 				regFeatureVersionKey.SetValue(processFilename, (int)1 /* enabled */, RegistryValueKind.DWord);
+				regFeatureVersionKey.Close();
 			}
 
 			// Javascript would cause script errors message boxes to appear at times.
@@ -55,6 +57,7 @@ namespace WallDesigner
 				{
 					Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
 				}
+				cultureKey.Close();
 			}
 
 			Application.EnableVisualStyles();
@@ -89,6 +92,7 @@ namespace WallDesigner
 
 				regFrameBusUsageKey.SetValue(valName + "_WD", previousValue, RegistryValueKind.DWord);
 				regFrameBusUsageKey.SetValue(valName, newValue, RegistryValueKind.DWord);
+				regFrameBusUsageKey.Close();
 			}
 		}
 
@@ -122,6 +126,7 @@ namespace WallDesigner
 				{
 					regKey.SetValue(valName, current);
 				}
+				regKey.Close();
 			}
 		}
 	}

@@ -422,7 +422,7 @@ namespace WallDesigner
 
             // A placeholder has handle 0. If hardware with that serial appears later,
             // RefreshDeviceList reuses the placeholder and attaches a handle when it reports not
-            // valid. Any type other than the three below yields null.
+            // valid. Any type other than the three below yields null, which is not kept.
             if (!devices.TryGetValue(serialNumber, out dev))
             {
                 // Try a device type just to get a list of commands / responses
@@ -436,7 +436,10 @@ namespace WallDesigner
 
                 // Make sure we return the same object next time (whether
                 // valid or not)
-                devices[serialNumber] = dev;
+                if (dev != null)
+                {
+                    devices[serialNumber] = dev;
+                }
             }
 
             return dev;

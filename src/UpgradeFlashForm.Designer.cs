@@ -17,6 +17,10 @@ namespace WallDesigner
             {
                 components.Dispose();
             }
+            if (disposing && (flashProcess != null))
+            {
+                flashProcess.Dispose();
+            }
             base.Dispose(disposing);
         }
 

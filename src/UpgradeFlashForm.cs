@@ -76,6 +76,7 @@ namespace WallDesigner
             catch (Exception ex)
             {
                 MessageBox.Show(Strings.FailedToUpgrade+": "+ex.Message, Strings.WallDesigner, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                proc2.Dispose();
                 // Both buttons are already disabled and the form has no control box. This line and
                 // the tool exiting are therefore the only ways the dialog closes.
                 DialogResult = DialogResult.Cancel;

@@ -196,6 +196,8 @@ uint32_t FX4DeviceGetNetworkSettings(void *handle, NETWORK *settings) { DEVICE(h
 uint32_t FX4DeviceSetNetworkSettings(void *handle, const NETWORK *settings)
 {
     DEVICE(handle);
+    if (settings->Size != sizeof(NETWORK))
+        return ERROR_BUFFER_TOO_SMALL;
     d->network = *settings;
     d->network.Size = sizeof(NETWORK);
     return ERROR_NO_ERROR;

@@ -40,7 +40,12 @@ namespace WallDesigner.Tests
         public void TheListNamesEachAttachedDeviceWithItsType()
         {
             string list = null;
-            Dialogs.RunMainForm(form => list = ScriptInterface.Instance.GetDeviceList());
+            Dialogs.RunMainForm(form =>
+            {
+                // A type the program does not know gives no device and leaves the list working.
+                Assert.Null(ScriptInterface.Instance.GetDeviceObject("X9-0001", (DeviceType)3));
+                list = ScriptInterface.Instance.GetDeviceList();
+            });
 
             Assert.Equal("[{\"SerialNumber\":\"X4-0001\",\"Type\":0},{\"SerialNumber\":\"DL8-0001\",\"Type\":1}," +
                 "{\"SerialNumber\":\"FX4-0001\",\"Type\":2},{\"SerialNumber\":\"FX4-0002\",\"Type\":2}]", list);
@@ -123,7 +128,7 @@ namespace WallDesigner.Tests
                 fx4.SetOutputTransformation(1, CommonInterface.ROTATION.ROTATION_180, CommonInterface.FLIP.FLIP_VERT);
                 fx4.SetOutputEnable(3, false);
                 fx4.SetInputHDCPEnable(1, false);
-                fx4.SetNetworkSettings("{\"Size\":59,\"DHCP\":false,\"MACAddress\":[2,0,0,0,0,9],\"IPAddress\":\"10.1.2.3\",\"Gateway\":\"10.1.2.1\",\"Subnet\":\"255.255.0.0\"}");
+                fx4.SetNetworkSettings("{\"DHCP\":false,\"MACAddress\":[2,0,0,0,0,9],\"IPAddress\":\"10.1.2.3\",\"Gateway\":\"10.1.2.1\",\"Subnet\":\"255.255.0.0\"}");
                 byte[] edid = Json.Deserialize<byte[]>(fx4.ReadInputEDID(0));
                 edid[100] = 42;
                 fx4.WriteInputEDID(2, Json.Serialize(edid));

@@ -253,11 +253,29 @@ namespace WallDesigner.Tests
 
             Assert.Contains("<Item Key=\"b\">&lt;2&gt;</Item>", xml.ToString());
             Assert.Equal(settings, (SerializableStringDictionary)serializer.Deserialize(System.Xml.XmlReader.Create(new StringReader(xml.ToString()))));
-            foreach (string bad in new[] { "<Item Key=\"a\"/>", "<Item>1</Item>", "<Other Key=\"a\">1</Other>", "<Item Key=\"a\">1<x/></Item>" })
+            foreach (string bad in new[] { "<Item>1</Item>", "<Other Key=\"a\">1</Other>", "<Item Key=\"a\">1<x/></Item>" })
             {
                 Exception error = Record.Exception(() => serializer.Deserialize(new StringReader("<SerializableStringDictionary>" + bad + "</SerializableStringDictionary>")));
                 Assert.IsType<FormatException>(error.InnerException);
             }
+
+            // As a field of another class: the wrapper takes the field's name, an empty dictionary
+            // is a self-closing wrapper, and the next field follows the wrapper's end tag.
+            XmlSerializer holderSerializer = new XmlSerializer(typeof(Holder));
+            Holder holder = new Holder { Storage = new SerializableStringDictionary { { "a", "" }, { "b", "2" } }, Empty = new SerializableStringDictionary(), After = "end" };
+            StringWriter holderXml = new StringWriter();
+            holderSerializer.Serialize(holderXml, holder);
+            Holder read = (Holder)holderSerializer.Deserialize(new StringReader(holderXml.ToString()));
+            Assert.Equal(holder.Storage, read.Storage);
+            Assert.Empty(read.Empty);
+            Assert.Equal("end", read.After);
+        }
+
+        public class Holder
+        {
+            public SerializableStringDictionary Storage;
+            public SerializableStringDictionary Empty;
+            public string After;
         }
     }
 }

@@ -109,15 +109,21 @@ namespace WallDesigner.Tests
 
         static int FlashTool(string serial, DeviceType type, UpgradeType upgradeType, out bool upgraded)
         {
-            Form upgradeForm = null;
+            int exitCode = -1;
             bool result = false;
             Dialogs.RunMainForm(
                 form => result = ScriptInterface.Instance.UpgradeDevice(serial, null, type, upgradeType, null),
-                onForm: form => Dialogs.Press(upgradeForm = form, "Start"));
+                onForm: form =>
+                {
+                    Dialogs.Press(form, "Start");
+                    // Read before the dialog closes, which releases the tool's process.
+                    System.Diagnostics.Process tool = (System.Diagnostics.Process)typeof(UpgradeFlashForm)
+                        .GetField("flashProcess", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+                    tool.WaitForExit();
+                    exitCode = tool.ExitCode;
+                });
             upgraded = result;
-            System.Diagnostics.Process tool = (System.Diagnostics.Process)typeof(UpgradeFlashForm)
-                .GetField("flashProcess", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(upgradeForm);
-            return tool.ExitCode;
+            return exitCode;
         }
 
         [Theory]

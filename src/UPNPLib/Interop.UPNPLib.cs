@@ -9,7 +9,7 @@ namespace UPNPLib
   /// Only the members actually called are declared; the GUID must match the COM interface exactly
   /// or the cast from a device object fails.
   /// </summary>
-  [ComImport, Guid("E7772804-3287-418E-9072-CF2B47238981"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
+  [ComImport, Guid("E7772804-3287-418E-9072-CF2B47238981"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
   [TypeIdentifier]
   public interface IUPnPDeviceDocumentAccess
   {
@@ -19,7 +19,7 @@ namespace UPNPLib
   }
 
 
-  [ComImport, InterfaceType(ComInterfaceType.InterfaceIsDual), TypeIdentifier]
+  [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
   [Guid("415A984A-88B3-49F3-92AF-0508BEDF0D6C")]
   public interface IUPnPDeviceFinderCallback
   {
