@@ -199,7 +199,6 @@ uint32_t FX4DeviceSetNetworkSettings(void *handle, const NETWORK *settings)
     if (settings->Size != sizeof(NETWORK))
         return ERROR_BUFFER_TOO_SMALL;
     d->network = *settings;
-    d->network.Size = sizeof(NETWORK);
     return ERROR_NO_ERROR;
 }
 
