@@ -947,7 +947,7 @@ namespace WallDesigner
 
         public override DeviceType Type
         {
-            get { return DeviceType.dL8; }
+            get { return DeviceType.dl8; }
         }
 
         public override string GetFriendlyName()

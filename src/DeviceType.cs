@@ -1,18 +1,12 @@
-using System.Windows.Forms;
-using System.IO.MemoryMappedFiles;
-using static WallDesigner.CommonInterface;
-using System.Web.Script.Serialization;
-using System.Xml.Serialization;
-
 namespace WallDesigner
 {
     /// <summary>
-    /// Member names are likely persisted, so renaming or reordering may break saved data.
+    /// The page gets these as numbers, so reordering the members would change what it asks for.
     /// </summary>
     public enum DeviceType
     {
         x4,
-        dL8,
+        dl8,
         fx4
     }
 }

@@ -430,7 +430,7 @@ namespace WallDesigner
                 switch (type)
                 {
                     case DeviceType.x4: dev = new X4Device(IntPtr.Zero); break;
-                    case DeviceType.dL8: dev = new DL8Device(IntPtr.Zero); break;
+                    case DeviceType.dl8: dev = new DL8Device(IntPtr.Zero); break;
                     case DeviceType.fx4: dev = new FX4Device(IntPtr.Zero); break;
                 }
 

@@ -101,7 +101,7 @@ namespace WallDesigner.Tests
         {
             Dialogs.RunMainForm(form =>
             {
-                BaseDevice dl8 = ScriptInterface.Instance.GetDeviceObject("DL8-0001", DeviceType.dL8);
+                BaseDevice dl8 = ScriptInterface.Instance.GetDeviceObject("DL8-0001", DeviceType.dl8);
                 dl8.SetFriendlyName("Lobby");
                 dl8.SetInputEqualisation(0, CommonInterface.EQUALISATION.EQUALISATION_LEVEL2);
                 string timing = dl8.GetPreferredInputTimings(0).Replace("\"VerAddrTime\":1080", "\"VerAddrTime\":1200");

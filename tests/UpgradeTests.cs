@@ -129,7 +129,7 @@ namespace WallDesigner.Tests
         [Theory]
         [InlineData("X4-0001", DeviceType.x4, UpgradeType.Flash)]
         [InlineData("X4-0001", DeviceType.x4, UpgradeType.Firmware)]
-        [InlineData("DL8-0001", DeviceType.dL8, UpgradeType.Firmware)]
+        [InlineData("DL8-0001", DeviceType.dl8, UpgradeType.Firmware)]
         public void AnX4OrDL8IsUpgradedByTheFlashTool(string serial, DeviceType type, UpgradeType upgradeType)
         {
             bool upgraded;
