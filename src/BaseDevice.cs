@@ -1033,18 +1033,18 @@ namespace WallDesigner
 
         public override bool InputDVIIsDualLink(UInt32 inputId)
         {
-            int status, linkStatus, dualCandidate;
-            // A nonzero dualCandidate is reported as dual link; status and linkStatus are ignored
-            // here.
-            return (CheckResult(DL8Interface.DL8InputGetDualLinkStatus(hDevice, out status, out linkStatus, out dualCandidate)) ? Convert.ToBoolean(dualCandidate) : false);
+            int hotplugDetect, signalPresent, dualLink;
+            // A nonzero dualLink is reported as dual link; hotplugDetect and signalPresent are
+            // ignored here.
+            return (CheckResult(DL8Interface.InputGetDualLinkStatus(hDevice, out hotplugDetect, out signalPresent, out dualLink)) ? Convert.ToBoolean(dualLink) : false);
         }
 
         public override UInt32 GetConnectedInputs()
         {
-            int status, linkStatus, dualCandidate;
-            // The connected input count is taken from the linkStatus value of the dual-link query,
-            // not from a separate input query.
-            return (CheckResult(DL8Interface.DL8InputGetDualLinkStatus(hDevice, out status, out linkStatus, out dualCandidate)) ? Convert.ToUInt32(linkStatus) : 0);
+            int hotplugDetect, signalPresent, dualLink;
+            // The connected input count is taken from the signalPresent value of the dual-link
+            // query, not from a separate input query.
+            return (CheckResult(DL8Interface.InputGetDualLinkStatus(hDevice, out hotplugDetect, out signalPresent, out dualLink)) ? Convert.ToUInt32(signalPresent) : 0);
         }
 
         public override UInt32 GetConnectedOutputs()

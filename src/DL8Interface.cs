@@ -1,9 +1,6 @@
 using System;
-using System.Drawing;
-using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using static WallDesigner.CommonInterface;
-using System.Web.Script.Serialization;
 
 namespace WallDesigner
 {
@@ -134,12 +131,6 @@ namespace WallDesigner
         /// </summary>
         [DllImport("DL8.dll", EntryPoint = "DL8CalculateVideoTimings", CharSet = CharSet.Auto)]
         public static extern ERROR CalculateVideoTimings(ref VDIF VDIF, TIMINGMODE timing);
-
-        /// <summary>
-        /// Same entry point as InputGetDualLinkStatus, declared under a second name.
-        /// </summary>
-        [DllImport("DL8.dll", EntryPoint = "DL8InputGetDualLinkStatus")]
-        public static extern ERROR DL8InputGetDualLinkStatus(IntPtr hDevice, out Int32 hotplugDetect, out Int32 signalPresent, out Int32 duallink);
 
         /// <summary>
         /// Out value is likely a bit mask of connected outputs.
