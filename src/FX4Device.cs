@@ -215,10 +215,10 @@ namespace WallDesigner
 
 		public override bool GetInputHDCPEnable(uint inputId)
 		{
-			uint hdcpEnableability;
+			uint hdcpEnabled;
 			// A failed read gives false, which looks the same as a disabled state. Any non-zero
 			// value counts as enabled.
-			return CheckResult(InputHDCPIsEnabled(hDevice, inputId, out hdcpEnableability)) && Convert.ToBoolean(hdcpEnableability);
+			return CheckResult(InputHDCPIsEnabled(hDevice, inputId, out hdcpEnabled)) && Convert.ToBoolean(hdcpEnabled);
 		}
 
 		public override void SetInputHDCPEnable(uint inputId, bool value)
@@ -244,10 +244,10 @@ namespace WallDesigner
 
 		public override SMOOTHNESS GetSmoothness()
 		{
-			SMOOTHNESS nesslevel;
-			if(CheckResult(DeviceGetSmoothness(hDevice, out nesslevel)))
+			SMOOTHNESS smoothness;
+			if(CheckResult(DeviceGetSmoothness(hDevice, out smoothness)))
 			{
-				return nesslevel;
+				return smoothness;
 			}
 			return SMOOTHNESS.SMOOTHNESS_LEVEL0;
 		}
@@ -305,9 +305,9 @@ namespace WallDesigner
 
 		public override GENLOCKSOURCE GetOutputGenlockSource(uint outputId)
 		{
-			GENLOCKSOURCE genlock_source;
-			CheckResult(OutputGetGenlockSource(hDevice, outputId, out genlock_source));
-			return genlock_source;
+			GENLOCKSOURCE genlockSource;
+			CheckResult(OutputGetGenlockSource(hDevice, outputId, out genlockSource));
+			return genlockSource;
 		}
 
 		public override int? GetActiveInput()
@@ -578,10 +578,10 @@ namespace WallDesigner
 
 		public override IMAGESOURCE GetOutputImageSource(uint outputId)
 		{
-			IMAGESOURCE imggSource;
-			if(CheckResult(OutputGetImageSource(hDevice,outputId,out imggSource)))
+			IMAGESOURCE imageSource;
+			if(CheckResult(OutputGetImageSource(hDevice,outputId,out imageSource)))
 			{
-				return imggSource;
+				return imageSource;
 			}
 			return IMAGESOURCE.IMGSRC_CROPPING;
 		}
@@ -613,15 +613,15 @@ namespace WallDesigner
 
 		public override bool GetOutputEnable(uint outputId)
 		{
-			uint outputEnableProperty;
+			uint outputEnabled;
 			// As with HDCP, a failed read is reported as disabled.
-			return CheckResult(OutputIsEnabled(hDevice, outputId, out outputEnableProperty)) && Convert.ToBoolean(outputEnableProperty);
+			return CheckResult(OutputIsEnabled(hDevice, outputId, out outputEnabled)) && Convert.ToBoolean(outputEnabled);
 		}
 
 		public override void SetOutputEnable(uint outputId, bool enable)
 		{
 			// The bool is sent as 1 or 0.
-			CheckResult(OutputEnable(hDevice, outputId, (uint)(enable ? 1 : 0)));
+			CheckResult(OutputEnable(hDevice, outputId, enable ? 1u : 0u));
 		}
 
 		public override bool GetOutputAudioEnable(uint outputId)
@@ -632,7 +632,7 @@ namespace WallDesigner
 
 		public override void SetOutputAudioEnable(uint outputId, bool enable)
 		{
-			CheckResult(OutputAudioEnable(hDevice,outputId, (uint)(enable ? 1 : 0)));
+			CheckResult(OutputAudioEnable(hDevice,outputId, enable ? 1u : 0u));
 		}
 
 		public override string GetOutputCropping(uint outputId)
@@ -738,9 +738,9 @@ namespace WallDesigner
 
 		public override void ResetDeviceSettings(string reset)
 		{
-			RESET temp = ScriptInterface.Instance.Serializer.Deserialize<RESET>(reset);
+			RESET resetOptions = ScriptInterface.Instance.Serializer.Deserialize<RESET>(reset);
 			// The two reset options become 0 or 1 flags.
-			CheckResult(DeviceResetSettings(hDevice, Convert.ToUInt32(temp.ResetIP), Convert.ToUInt32(temp.ResetFriendlyName)));
+			CheckResult(DeviceResetSettings(hDevice, Convert.ToUInt32(resetOptions.ResetIP), Convert.ToUInt32(resetOptions.ResetFriendlyName)));
 		}
 
 		public override void UpdateFlash()

@@ -339,25 +339,25 @@ namespace WallDesigner
             {
                 // Both fields are assigned before use, as the compiler requires for this struct
                 // declared without initialisation.
-                CommonInterface.TRANSFORMSTRUCT tstruct;
+                CommonInterface.TRANSFORMSTRUCT transformStruct;
                 
-                tstruct.Rotation = CommonInterface.ROTATION.ROTATION_NONE;
-                tstruct.Flip     = CommonInterface.FLIP.FLIP_NONE;
+                transformStruct.Rotation = CommonInterface.ROTATION.ROTATION_NONE;
+                transformStruct.Flip     = CommonInterface.FLIP.FLIP_NONE;
 
                 // TRANSFORM holds a single value, so the result carries either a rotation or a
                 // flip, never both. Any other value leaves both at NONE.
                 if (transform == CommonInterface.TRANSFORM.ROTATION_90)
-                    tstruct.Rotation = CommonInterface.ROTATION.ROTATION_90;
+                    transformStruct.Rotation = CommonInterface.ROTATION.ROTATION_90;
                 else if (transform == CommonInterface.TRANSFORM.ROTATION_180)
-                    tstruct.Rotation = CommonInterface.ROTATION.ROTATION_180;
+                    transformStruct.Rotation = CommonInterface.ROTATION.ROTATION_180;
                 else if (transform == CommonInterface.TRANSFORM.ROTATION_270)
-                    tstruct.Rotation = CommonInterface.ROTATION.ROTATION_270;
+                    transformStruct.Rotation = CommonInterface.ROTATION.ROTATION_270;
                 else if (transform == CommonInterface.TRANSFORM.FLIP_HORZ)
-                    tstruct.Flip = CommonInterface.FLIP.FLIP_HORZ;
+                    transformStruct.Flip = CommonInterface.FLIP.FLIP_HORZ;
                 else if (transform == CommonInterface.TRANSFORM.FLIP_VERT)
-                    tstruct.Flip = CommonInterface.FLIP.FLIP_VERT;
+                    transformStruct.Flip = CommonInterface.FLIP.FLIP_VERT;
 
-                return ScriptInterface.Instance.Serializer.Serialize(tstruct);
+                return ScriptInterface.Instance.Serializer.Serialize(transformStruct);
             }
 
             return "null";
