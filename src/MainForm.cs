@@ -142,10 +142,8 @@ namespace WallDesigner
 			// run.
 			webBrowser.ObjectForScripting = scriptInterface;
 
-			string testLayoutFilename = "index.html";
-
 			webBrowser.ScriptErrorsSuppressed = true;
-			webBrowser.Navigate(Path.Combine(rootDirectory, testLayoutFilename));
+			webBrowser.Navigate(Path.Combine(rootDirectory, "index.html"));
 
 			// Start UPNP discovery
 			if (uPnPFinder != null)
@@ -208,9 +206,8 @@ namespace WallDesigner
 
 		public bool PrintPreview()
 		{
-			string testLayoutFilename = Path.Combine(rootDirectory, "preview.html");
 			SHDocVw.WebBrowser axWebBrowser = (webBrowser.ActiveXInstance as SHDocVw.WebBrowser);
-			object arg1 = testLayoutFilename;
+			object arg1 = Path.Combine(rootDirectory, "preview.html");
 			object arg2 = null;
 			axWebBrowser.ExecWB(SHDocVw.OLECMDID.OLECMDID_PRINTPREVIEW, SHDocVw.OLECMDEXECOPT.OLECMDEXECOPT_DODEFAULT, ref arg1, ref arg2);
 

@@ -24,18 +24,18 @@ namespace WallDesigner
 			string processFilename = Process.GetCurrentProcess().MainModule.ModuleName;
 
 			// Use the latest possible version to ensure that the native IE 11 browser is used.
-			RegistryKey regFeatureVersionKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION");
-			if (regFeatureVersionKey != null)
+			RegistryKey regFeatureKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION");
+			if (regFeatureKey != null)
 			{
-				regFeatureVersionKey.SetValue(processFilename, (int)11000 /* 0x2AF8, IE 11 */, RegistryValueKind.DWord);
-				regFeatureVersionKey.Close();
+				regFeatureKey.SetValue(processFilename, 11000 /* 0x2AF8, IE 11 */, RegistryValueKind.DWord);
+				regFeatureKey.Close();
 			}
 
-			regFeatureVersionKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_GPU_RENDERING");
-			if (regFeatureVersionKey != null)
+			regFeatureKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_GPU_RENDERING");
+			if (regFeatureKey != null)
 			{
-				regFeatureVersionKey.SetValue(processFilename, (int)1 /* enabled */, RegistryValueKind.DWord);
-				regFeatureVersionKey.Close();
+				regFeatureKey.SetValue(processFilename, 1 /* enabled */, RegistryValueKind.DWord);
+				regFeatureKey.Close();
 			}
 
 			// Javascript would cause script errors message boxes to appear at times.
@@ -78,21 +78,21 @@ namespace WallDesigner
 		/// </summary>
 		private static void SaveRegistryDword(string keyName, string valName, int newValue, int defaultValue)
 		{
-			RegistryKey regFrameBusUsageKey = Registry.CurrentUser.CreateSubKey(keyName);
-			if (regFrameBusUsageKey != null)
+			RegistryKey regKey = Registry.CurrentUser.CreateSubKey(keyName);
+			if (regKey != null)
 			{
-				Object previousBackupValue = regFrameBusUsageKey.GetValue(valName + "_WD", null);
+				Object previousBackupValue = regKey.GetValue(valName + "_WD", null);
 
-				Object previousValue = regFrameBusUsageKey.GetValue(valName, defaultValue);
+				Object previousValue = regKey.GetValue(valName, defaultValue);
 
 				if ((int)previousValue == newValue && previousBackupValue != null)
 				{
 					previousValue = previousBackupValue;
 				}
 
-				regFrameBusUsageKey.SetValue(valName + "_WD", previousValue, RegistryValueKind.DWord);
-				regFrameBusUsageKey.SetValue(valName, newValue, RegistryValueKind.DWord);
-				regFrameBusUsageKey.Close();
+				regKey.SetValue(valName + "_WD", previousValue, RegistryValueKind.DWord);
+				regKey.SetValue(valName, newValue, RegistryValueKind.DWord);
+				regKey.Close();
 			}
 		}
 

@@ -36,12 +36,12 @@ namespace WallDesigner
 
         private void LaunchUpgradeTool()
         {
-            ProcessStartInfo proc = new ProcessStartInfo();
+            ProcessStartInfo startInfo = new ProcessStartInfo();
 
             string flashFile;
             if (deviceType == DeviceType.x4)
             {
-                proc.FileName = "Flash\\Flash147.exe";
+                startInfo.FileName = "Flash\\Flash147.exe";
                 if (upgradeType == UpgradeType.Flash)
                 {
                     flashFile = "Flash\\dgc147.flash";
@@ -54,36 +54,36 @@ namespace WallDesigner
             else
             {
                 // Every type other than x4 uses this tool and this file, whatever upgradeType is.
-                proc.FileName = "Flash\\Flash156.exe";
+                startInfo.FileName = "Flash\\Flash156.exe";
                 flashFile = "Flash\\dgc156.usbfw";
             }
             // Quotes are removed so the serial cannot end its quoted argument: ab"c becomes abc. A
             // null serial becomes empty.
-            proc.Arguments = string.Format("autostart serialnumber=\"{0}\" flashfile=\"{1}\"", (serialNumber ?? "").Replace("\"", ""), flashFile);
-            proc.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            proc.UseShellExecute = false;
+            startInfo.Arguments = string.Format("autostart serialnumber=\"{0}\" flashfile=\"{1}\"", (serialNumber ?? "").Replace("\"", ""), flashFile);
+            startInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            startInfo.UseShellExecute = false;
 
-            Process proc2 = new Process();
+            Process process = new Process();
             // Exited fires only when EnableRaisingEvents is set, and it fires on a thread-pool
             // thread, hence the Invoke in the handler.
-            proc2.EnableRaisingEvents = true;
-            proc2.Exited += flashProcess_Exited;
-            proc2.StartInfo = proc;
+            process.EnableRaisingEvents = true;
+            process.Exited += flashProcess_Exited;
+            process.StartInfo = startInfo;
             try
             {
-                proc2.Start();
+                process.Start();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(Strings.FailedToUpgrade+": "+ex.Message, Strings.WallDesigner, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                proc2.Dispose();
+                process.Dispose();
                 // Both buttons are already disabled and the form has no control box. This line and
                 // the tool exiting are therefore the only ways the dialog closes.
                 DialogResult = DialogResult.Cancel;
                 return;
             }
 
-            flashProcess = proc2;
+            flashProcess = process;
         }
 
         private void flashProcess_Exited(object sender, EventArgs e)
@@ -111,19 +111,19 @@ namespace WallDesigner
             // We do this as the flash programs "stay on top" causing focus issues
             if ((flashProcess != null) && (!flashProcess.HasExited))
             {
-                IntPtr Found = IntPtr.Zero;
+                IntPtr found = IntPtr.Zero;
                 do
                 {
                     int procId = 0;
                     // A null parent walks all top-level windows, and every one owned by the tool
                     // is brought forward. The walk ends when FindWindowEx returns zero.
-                    Found = FindWindowEx(IntPtr.Zero, Found, null, null);
-                    GetWindowThreadProcessId(Found, out procId);
+                    found = FindWindowEx(IntPtr.Zero, found, null, null);
+                    GetWindowThreadProcessId(found, out procId);
                     if (procId == flashProcess.Id)
                     {
-                        SetForegroundWindow(Found);
+                        SetForegroundWindow(found);
                     }
-                } while (Found != IntPtr.Zero);
+                } while (found != IntPtr.Zero);
             }
         }
 

@@ -20,7 +20,7 @@ namespace WallDesigner
         {
             FORCESINGLELINK = 0,
             FORCEDUALLINK = 1,
-            DEFAULTLINK = 2,     // letter the receiver chip choose
+            DEFAULTLINK = 2,     // let the receiver chip choose
         }
 
         /// <summary>
