@@ -6,8 +6,8 @@ using Xunit;
 namespace WallDesigner.Tests
 {
     /// <summary>
-    /// The device jobs, driven through ScriptInterface as the page drives them, against the SDK
-    /// stand-ins with the devices each test attaches.
+    /// Configuring the devices, driven through ScriptInterface as the page drives them, against
+    /// the SDK stand-ins with the devices each test attaches.
     /// </summary>
     public class DeviceTests : IDisposable
     {

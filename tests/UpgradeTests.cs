@@ -6,7 +6,7 @@ using Xunit;
 namespace WallDesigner.Tests
 {
     /// <summary>
-    /// The upgrade jobs through ScriptInterface.UpgradeDevice and MainForm's bootloader scan, with
+    /// Upgrades through ScriptInterface.UpgradeDevice and MainForm's bootloader scan, with
     /// the upgrade library's and flash tools' stand-ins and the placeholder files in Flash/.
     /// </summary>
     public class UpgradeTests : IDisposable
